@@ -363,7 +363,7 @@ namespace RimWorld
             foreach (var (def, fireTick, parms) in queued.Where(q => q.fireTick <= Find.TickManager.TicksGame).ToList())
             {
                 queued.Remove((def, fireTick, parms));
-                Console.WriteLine($"[incident] {def.defName}: faction {parms.faction?.name}, points {parms.points}, strategy {parms.raidStrategy?.defName}, arrival {parms.raidArrivalMode?.defName}");
+                Console.WriteLine($"[incident] {def.defName}: faction {parms.faction?.name}, points {parms.points}, forced {parms.forced}, strategy {parms.raidStrategy?.defName}, arrival {parms.raidArrivalMode?.defName}");
             }
         }
     }

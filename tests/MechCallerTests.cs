@@ -71,7 +71,7 @@ public class MechCallerTests
     {
         Assert.Contains("[message] A Mechanoid Raid will arrive in 2 hours! Be prepared!", Run("settings", "slide 4 2", "build", "press Mechanoid Raid"));
         Assert.DoesNotContain("[incident]", Run("tick 4999"));
-        Assert.Contains("[incident] RaidEnemy: faction Mechanoid, points 80, strategy ImmediateAttack, arrival EdgeWalkIn", Run("tick 1"));
+        Assert.Contains("[incident] RaidEnemy: faction Mechanoid, points 80, forced True, strategy ImmediateAttack, arrival EdgeWalkIn", Run("tick 1"));
     }
 
     [Fact]
@@ -82,7 +82,7 @@ public class MechCallerTests
         Run("settings", "slide 12 3");
         Assert.Contains("[message] A Mechanoid Cluster will arrive in 3 hours! Be prepared!", Run("build", "press Mechanoid Cluster"));
         Assert.DoesNotContain("[incident]", Run("tick 7499"));
-        Assert.Contains("[incident] MechCluster: faction Mechanoid, points 35, strategy , arrival ", Run("tick 1"));
+        Assert.Contains("[incident] MechCluster: faction Mechanoid, points 35, forced True, strategy , arrival ", Run("tick 1"));
     }
 
     [Fact]
