@@ -120,7 +120,7 @@ namespace MechCaller
                     // The cooldown starts when the summon is queued, not when it arrives; 0.5
                     // hours gives TicksPerHour * 0.5 ticks, truncated to an int.
                     Raid_Cooldown = (int)(TicksPerHour * settings.Call_Raid_CoolDown);
-                    Remind_Raid = settings.Set_Raid_Reminder ? true : false;
+                    Remind_Raid = settings.Set_Raid_Reminder;
                 }
             };
             // The command is disabled rather than left out, so the button shows the reason while
@@ -170,7 +170,7 @@ namespace MechCaller
                         // Works like the raid cooldown but uses the cluster settings, so the two
                         // cooldowns run independently.
                         Cluster_Cooldown = (int)(TicksPerHour * settings.Call_Cluster_CoolDown);
-                        Remind_Cluster = settings.Set_Cluster_Reminder ? true : false;
+                        Remind_Cluster = settings.Set_Cluster_Reminder;
                     }
                 };
                 if (Cluster_Cooldown > 0)
