@@ -6,7 +6,6 @@
  * edits made here reach consoles already placed.
  */
 using System;
-using System.Globalization;
 using UnityEngine;
 using Verse;
 
@@ -26,9 +25,6 @@ namespace MechCaller
 
         public override void DoSettingsWindowContents(Rect inRect)
         {
-            NumberFormatInfo decimals = new();
-            decimals.NumberDecimalDigits = 0;
-
             Listing_Standard listingStandard = new();
             listingStandard.Begin(inRect);
 
