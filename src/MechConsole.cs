@@ -111,10 +111,10 @@ namespace MechCaller
                     {
                         // Next excludes its upper bound, so the delay is 1 to 24 hours. The exact
                         // value only goes to the log, while the player sees a general warning.
-                        int set = new System.Random().Next(1, 25);
-                        Find.Storyteller.incidentQueue.Add(IncidentDefOf.RaidEnemy, Find.TickManager.TicksGame + (int)TicksPerHour * set, parms);
+                        int hours = new System.Random().Next(1, 25);
+                        Find.Storyteller.incidentQueue.Add(IncidentDefOf.RaidEnemy, Find.TickManager.TicksGame + (int)TicksPerHour * hours, parms);
                         Messages.Message("A Mechanoid Raid will arrive within the next 24 hours! Be prepared!", MessageTypeDefOf.NeutralEvent);
-                        Log.Message($"A Mechanoid Raid will arrive in {set} hour{(set > 1 ? "s" : "")}!");
+                        Log.Message($"A Mechanoid Raid will arrive in {hours} hour{(hours > 1 ? "s" : "")}!");
                     }
 
                     // The cooldown starts when the summon is queued, not when it arrives; 0.5
@@ -161,10 +161,10 @@ namespace MechCaller
                         {
                             // Same 1 to 24 hour range as the raid, drawn independently on each
                             // press.
-                            int set = new System.Random().Next(1, 25);
-                            Find.Storyteller.incidentQueue.Add(IncidentDefOf.MechCluster, Find.TickManager.TicksGame + (int)TicksPerHour * set, parms);
+                            int hours = new System.Random().Next(1, 25);
+                            Find.Storyteller.incidentQueue.Add(IncidentDefOf.MechCluster, Find.TickManager.TicksGame + (int)TicksPerHour * hours, parms);
                             Messages.Message("A Mechanoid Cluster will arrive within the next 24 hours! Be prepared!", MessageTypeDefOf.NeutralEvent);
-                            Log.Message($"A Mechanoid Cluster will arrive in {set} hour{(set > 1 ? "s" : "")}!");
+                            Log.Message($"A Mechanoid Cluster will arrive in {hours} hour{(hours > 1 ? "s" : "")}!");
                         }
 
                         // Works like the raid cooldown but uses the cluster settings, so the two
